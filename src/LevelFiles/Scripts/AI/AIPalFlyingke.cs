@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace UnityEngine.AI
+{
+    public enum CollectObjects
+    {
+        All,
+        Volume,
+        Children
+    };
+}
