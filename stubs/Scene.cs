@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine's scene and ModTool's interface, which can't run here: objects, components and the player loop, with only
-// the members that the level's scripts, the example and the tests call. Engine is the host's side: a level is laid
-// out in code with new GameObject(name) and AddComponent, as Unity's scene would hold it, and Engine.Frame() runs it.
+// Stand-in for the Unity engine's scene and for ModTool's interface, which can't run here: objects, components and
+// the player loop, with only the members that the level's scripts, the example and the tests call. Engine is the
+// host's side: a level is laid out in code with new GameObject(name) and AddComponent, and Engine.Frame() runs it.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,7 +55,7 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value)
         {
-            foreach (Component component in components.ToList())
+            foreach (Component component in components)
             {
                 Engine.Call(component, methodName, new[] { value });
             }
@@ -229,7 +229,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in Live<MonoBehaviour>())
             {
-                if (behaviour.enabled && behaviour.gameObject.activeInHierarchy && (once == null || once.Add(behaviour)))
+                if (behaviour.enabled && (once == null || once.Add(behaviour)))
                 {
                     Call(behaviour, message, null);
                 }

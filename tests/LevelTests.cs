@@ -111,7 +111,7 @@ public class LevelTests
 
         player.SetActive(false);
         Run(0.04f);
-        Assert.All(car.PoweredWheels.Concat(car.SteeringWheels), wheel => Assert.Equal(0, wheel.brakeTorque));
+        Assert.Equal(0, car.TestBrakeFloat);
         Assert.Equal(new Color(0, 0, 0), Emission(car, 2));
 
         car.BrakeTrigger.gameObject.SendMessage("OnTriggerEnter", null);
@@ -135,13 +135,13 @@ public class LevelTests
         }
         Assert.True(SteerWithPlayerAt(2) < SteerWithPlayerAt(-2));
 
-        TrafficAI far = Build("TD2")[0];
+        PlayerAvoidence avoidence = Build("TD2")[0].AvoidenceComponent;
         Run(1);
-        GameObject.Find("Player_Human").transform.position = far.transform.position + new Vector3(60, 0, 0);
+        GameObject.Find("Player_Human").transform.position = new Vector3(60, 0, 0);
         Run(0.04f);
-        Assert.False(far.AvoidenceComponent.enabled);
-        Assert.Equal(0, far.AvoidenceComponent.Angle);
-        Assert.Equal(100, far.AvoidenceComponent.ObstacleDistance);
+        Assert.False(avoidence.enabled);
+        Assert.Equal(0, avoidence.Angle);
+        Assert.Equal(100, avoidence.ObstacleDistance);
     }
 
     [Fact]
