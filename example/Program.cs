@@ -30,7 +30,7 @@ for (int frame = 1; laps.Contains(0) && frame <= 20000; frame++)
     }
 }
 
-PreCalculate seed = GameObject.Find("Precalculate").GetComponent<PreCalculate>();
+PreCalculate seed = cars[0].FinishedSeed;
 System.Console.WriteLine($"seed: {string.Join(" ", seed.SeedArray)}, generated: {string.Join(" ", seed.GeneratedSeedArray)}");
 foreach (TrafficAI car in cars)
 {
