@@ -79,6 +79,13 @@ public class LevelTests
         Assert.Equal(1, car.WaypointsIndex);
         Assert.Equal(GameObject.Find("Ongoing_Teleport_Spot").transform.position, car.transform.position);
         Assert.True(Vector3.Distance(GameObject.Find("PathFollowerWarp").transform.position, car.Pathfollower.transform.position) < 2);
+
+        // with roaming off, the scene hands the car its route
+        TrafficAI placed = Build("TD2")[0];
+        placed.IsRoaming = false;
+        placed.Waypoints = car.Waypoints.Select(point => GameObject.Find(point.name).transform).ToArray();
+        placed.FailSafePos = GameObject.Find("FailSafePos").transform;
+        Assert.Equal(placed.Waypoints.Skip(1).Select(t => t.gameObject), Destinations(placed, placed.Waypoints.Length - 1));
     }
 
     [Fact]

@@ -64,10 +64,11 @@ public class TrafficAI : ModBehaviour
             }
         }
 
+        CarRB = GetComponent<Rigidbody>();
+
         if (IsRoaming)
         {
             Pathfollower.destination = Pathfollower.transform.position;
-            CarRB = GetComponent<Rigidbody>();
             FinishedSeed = FindObjectOfType(typeof(PreCalculate)) as PreCalculate;
 
             AWP = GameObject.Find("Precalculate").GetComponent<AllWayPoints>();
@@ -139,7 +140,7 @@ public class TrafficAI : ModBehaviour
 
     float SmoothBraking;
 
-    Transform FailSafePos;
+    public Transform FailSafePos;
     Transform Player;
 
     Rigidbody CarRB;
